@@ -1,4 +1,5 @@
 using System.Net;
+using System.Text.RegularExpressions;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Testing;
@@ -30,7 +31,7 @@ public class TelvalorHttpClientLoggerTests
         var records = logs.GetSnapshot();
         Assert.Collection(records,
             start => Assert.Equal($"Sending HTTP request GET {Url}", start.Message),
-            stop => Assert.Matches(@"^Received 404 NotFound from http://example.test:8080/items\?page=2 " + Elapsed, stop.Message));
+            stop => Assert.Matches($"^Received 404 NotFound from {Regex.Escape(Url)} " + Elapsed, stop.Message));
         Assert.All(records, record =>
         {
             Assert.Equal(LogLevel.Information, record.Level);
@@ -48,7 +49,7 @@ public class TelvalorHttpClientLoggerTests
         var failure = logs.LatestRecord;
         Assert.Equal(LogLevel.Error, failure.Level);
         Assert.Same(thrown, failure.Exception);
-        Assert.Matches(@"^Request to http://example.test:8080/items\?page=2 failed " + Elapsed, failure.Message);
+        Assert.Matches($"^Request to {Regex.Escape(Url)} failed " + Elapsed, failure.Message);
     }
 
     private class AnswerHandler(Func<HttpResponseMessage> answer) : DelegatingHandler
